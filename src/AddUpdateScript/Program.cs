@@ -21,8 +21,10 @@ namespace AddUpdateScript
     /// </summary>
     class Program
     {
-        private static string CONNECTION_STRING =
-            @"Server=devbox.example;CompanyDB=DEMO_PMX_debug;ExtraDb=PMX_DEMO_PMX_debug;UseTrusted=False;DbUserName=sa;DbPassword=<db-password>;UserName=manager;Password=<user-password>;Pooling=True;MinPoolSize=2;MaxPoolSize=10;ServerType=MSSQL2014;DBCultureInfo=en-US;LicenseServer=localhost:30000";
+        // The setting DALLALIO_CONNECTION_STRING, else the database that stubs/db.sh starts on
+        // this machine.
+        private static string CONNECTION_STRING = Environment.GetEnvironmentVariable("DALLALIO_CONNECTION_STRING") ??
+            @"Server=localhost;CompanyDB=DEMO_PMX_debug;ExtraDb=PMX_DEMO_PMX_debug;UseTrusted=False;DbUserName=sa;DbPassword=dallalio;UserName=manager;Password=<user-password>;Pooling=True;MinPoolSize=2;MaxPoolSize=10;ServerType=MSSQL2014;DBCultureInfo=en-US;LicenseServer=localhost:30000";
 
         private static readonly ILog s_log = LogProvider.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 

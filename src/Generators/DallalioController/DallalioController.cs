@@ -3,10 +3,7 @@ using System.Reflection;
 using Fensanix.Foundation.Data.Sbo;
 using Fensanix.Sbo.Logex.Dallalio.Providers;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects;
-using Fensanix.Foundation.Data.Sbo.BusinessObjects.Attributes;
-using Fensanix.Foundation.Data.Sbo.BusinessObjects.Codes;
 using Fensanix.Foundation.Data.Sbo.Providers;
-using Fensanix.Sbo.Logex.Data.Bprocs;
 
 namespace Fensanix.Sbo.Logex.Dallalio.Generators.DallalioController {
     public class DallalioController : SboProvider, IDallalioController {
