@@ -88,9 +88,12 @@ namespace Fensanix.Foundation.Data.Sbo
         }
     }
 
+    /// <summary>
+    /// The framework's flag has no effect on this stand-in.
+    /// </summary>
     public class PmxDbConnectionSql : PmxDbConnection
     {
-        public PmxDbConnectionSql(string connectionString, bool pooling) : base(connectionString) { }
+        public PmxDbConnectionSql(string connectionString, bool flag) : base(connectionString) { }
     }
 
     /// <summary>
