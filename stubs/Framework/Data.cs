@@ -240,6 +240,7 @@ namespace Fensanix.Foundation.Data.Sbo.Providers
     {
         private static readonly PropertyInfo[] s_properties = typeof(T).GetProperties();
         private static readonly string s_columns = string.Join(", ", s_properties.Select(p => SqlCommandHelper.EscapeTableName(p.Name)));
+        private static readonly string s_parameters = string.Join(", ", s_properties.Select((p, i) => "$" + (i + 1)));
         private readonly string m_table;
         private readonly string m_key;
 
@@ -270,10 +271,10 @@ namespace Fensanix.Foundation.Data.Sbo.Providers
         /// Returns the key of the new row.
         /// </summary>
         public object AddBO(T bo) =>
-            Connection.Scalar($"INSERT INTO {m_table} ({s_columns}) VALUES ({string.Join(", ", s_properties.Select((p, i) => "$" + (i + 1)))}) RETURNING {SqlCommandHelper.EscapeTableName(m_key)}", Values(bo));
+            Connection.Scalar($"INSERT INTO {m_table} ({s_columns}) VALUES ({s_parameters}) RETURNING {SqlCommandHelper.EscapeTableName(m_key)}", Values(bo));
 
         public void UpdateBO(T bo) =>
-            Connection.Execute($"UPDATE {m_table} SET ({s_columns}) = ROW({string.Join(", ", s_properties.Select((p, i) => "$" + (i + 1)))}) WHERE {SqlCommandHelper.EscapeTableName(m_key)} = ${s_properties.Length + 1}",
+            Connection.Execute($"UPDATE {m_table} SET ({s_columns}) = ROW({s_parameters}) WHERE {SqlCommandHelper.EscapeTableName(m_key)} = ${s_properties.Length + 1}",
                 Values(bo).Append(typeof(T).GetProperty(m_key).GetValue(bo)).ToArray());
 
         private static object[] Values(T bo) => s_properties.Select(p => p.GetValue(bo)).ToArray();
