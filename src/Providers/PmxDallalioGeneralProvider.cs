@@ -11,6 +11,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Providers {
         private readonly static ILog s_log = LogProvider.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         private static Dictionary<string, PmxParameterValue> s_parametersDallalioController = null;
+        private readonly static object s_parametersLock = new object();
 
         public PmxDallalioGeneralProvider() : base() { }
         public PmxDallalioGeneralProvider(PmxDbConnection conn) : base()
@@ -25,7 +26,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Providers {
         /// </summary>
         public Dictionary<string, PmxParameterValue> GetParametersDallalioController() {
             if (s_parametersDallalioController == null) {
-                lock (this) {
+                lock (s_parametersLock) {
                     if (s_parametersDallalioController == null) {
                         PmxParameterValueProvider instanceOfParameterValueProvider = new PmxParameterValueProvider(Connection);
                         s_parametersDallalioController = instanceOfParameterValueProvider.GetParameterValuesAsDictionary("IPMXASN", true, true, true, true);

@@ -435,11 +435,14 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                             //hangling used SSCC numbers
                             query = SboCommands.GetCountStockOnLuid(luidKeyMaster.Value, conn.DbCultureInfo);
                             // Any stock on the reused pallet aborts the whole file.
-                            if (SboRecordsetHelper.RunQuery(s_log, query, conn).RecordCount > 0)
+                            using (ISboRecordset resultSet = SboRecordsetHelper.RunQuery(s_log, query, conn))
                             {
-                                //error 
-                                throw new Foundation.FensanixException(
-                                    FensanixErrors.CannotProcessASNMessagSupplierPalletNumberAlreadyHasStock(s_log, filePath, asnInfo.SupplierPalletNumber).ToString());
+                                if (resultSet.RecordCount > 0)
+                                {
+                                    //error 
+                                    throw new Foundation.FensanixException(
+                                        FensanixErrors.CannotProcessASNMessagSupplierPalletNumberAlreadyHasStock(s_log, filePath, asnInfo.SupplierPalletNumber).ToString());
+                                }
                             }
                             sscc = luidProv.GetSSCCByLUID(luidKeyMaster.Value);
                         }
@@ -465,11 +468,14 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                         {
                             //hangling used SSCC numbers
                             query = SboCommands.GetCountStockOnLuid(luidKey.Value, conn.DbCultureInfo);
-                            if (SboRecordsetHelper.RunQuery(s_log, query, conn).RecordCount > 0)
+                            using (ISboRecordset resultSet = SboRecordsetHelper.RunQuery(s_log, query, conn))
                             {
-                                //error 
-                                throw new Foundation.FensanixException(
-                                    FensanixErrors.CannotProcessASNMessagSupplierPalletNumberAlreadyHasStock(s_log, filePath, asnInfo.ChildSSCCNumber).ToString());
+                                if (resultSet.RecordCount > 0)
+                                {
+                                    //error 
+                                    throw new Foundation.FensanixException(
+                                        FensanixErrors.CannotProcessASNMessagSupplierPalletNumberAlreadyHasStock(s_log, filePath, asnInfo.ChildSSCCNumber).ToString());
+                                }
                             }
                             sscc2 = luidProv.GetSSCCByLUID(luidKey.Value);
                         }
