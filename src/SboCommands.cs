@@ -14,7 +14,7 @@ namespace Fensanix.Sbo.Logex.Dallalio
         /// value goes through FormatAndEscapeColumnValue with cultureInfo, so callers pass raw
         /// numbers. An empty array leaves nothing inside the IN list.
         /// </summary>
-        internal static string GetPurchaseOrderDocNumFromDocEntry(string[] docNums, System.Globalization.CultureInfo cultureInfo)
+        internal static string GetPurchaseOrderDocEntryFromDocNum(string[] docNums, System.Globalization.CultureInfo cultureInfo)
         {
             StringBuilder query = new StringBuilder();
             query.AppendFormat("SELECT {0}, {1} ", SqlCommandHelper.EscapeTableColumnName("OPOR", "DocNum"), SqlCommandHelper.EscapeTableColumnName("OPOR", "DocEntry"));

@@ -222,7 +222,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
         /// </summary>
         private Dictionary<string, int> GetPODocEntryFromDocNum(string[] docNum, PmxDbConnection conn)
         {
-            string query = SboCommands.GetPurchaseOrderDocNumFromDocEntry(docNum, conn.DbCultureInfo);
+            string query = SboCommands.GetPurchaseOrderDocEntryFromDocNum(docNum, conn.DbCultureInfo);
 
             Dictionary<string, int> dictNumentry = new Dictionary<string, int>();
 
