@@ -293,7 +293,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                 //get for all of the values the purchase order lines.
                 query = SboCommands.GetPurchaseOrderLinesOnDocumentLineRefs(resultEntryNumbers, conn.DbCultureInfo);
 
-                DataSet resultProductionOrders;
+                DataSet resultPurchaseOrderLines;
 
                 using (ISboRecordset resultSet = SboRecordsetHelper.RunQuery(s_log, query, conn))
                 {
@@ -308,7 +308,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                     }
                     #endregion
 
-                    resultProductionOrders = SboRecordsetHelper.ConvertRecordsetToDataSet(s_log, resultSet);
+                    resultPurchaseOrderLines = SboRecordsetHelper.ConvertRecordsetToDataSet(s_log, resultSet);
                 }
                 
                 // select all implicit description for the provided orders
@@ -353,7 +353,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                     int? itriKey = null, luidKeyMaster = null;
                     string sscc = null;
                     int? luidKey = null;
-                    string sscc2 = null;
+                    string ssccChild = null;
 
                     // Throws KeyNotFoundException if the item code is not known to the item
                     // provider.
@@ -365,7 +365,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
 
                     // Filters the cached order lines instead of querying once per row; only the
                     // first match is used.
-                    DataRow[] dr = resultProductionOrders.Tables[0].Select(String.Format("{0} = '{1}' AND {2} = '{3}'", "DocEntry", asnInfo.BaseEntry, "LineNum", asnInfo.BaseLine));
+                    DataRow[] dr = resultPurchaseOrderLines.Tables[0].Select(String.Format("{0} = '{1}' AND {2} = '{3}'", "DocEntry", asnInfo.BaseEntry, "LineNum", asnInfo.BaseLine));
 
                     DataRow currentDataRow = null;
 
@@ -462,7 +462,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
 
                         if (luidKey == null)
                         {
-                            luidKey = luidProv.GenerateNewLogisticUnitSSCC(asnInfo.ChildSSCCNumber, ref sscc2);
+                            luidKey = luidProv.GenerateNewLogisticUnitSSCC(asnInfo.ChildSSCCNumber, ref ssccChild);
                         }
                         else
                         {
@@ -477,7 +477,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                                         FensanixErrors.CannotProcessASNMessagSupplierPalletNumberAlreadyHasStock(s_log, filePath, asnInfo.ChildSSCCNumber).ToString());
                                 }
                             }
-                            sscc2 = luidProv.GetSSCCByLUID(luidKey.Value);
+                            ssccChild = luidProv.GetSSCCByLUID(luidKey.Value);
                         }
                     }
 
@@ -512,7 +512,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                         if (!string.IsNullOrEmpty(asnInfo.ChildSSCCNumber)) 
                         {
                             newAsn.LUID = luidKey;
-                            newAsn.SSCC = sscc2;
+                            newAsn.SSCC = ssccChild;
                         }
 
                         if (itriKey != null)
