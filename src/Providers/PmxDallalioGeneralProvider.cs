@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using Fensanix.Foundation.Data.Sbo.Providers;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects;
+using Fensanix.Sbo.Logex.Dallalio.BusinessObjects.Definitions;
 
 namespace Fensanix.Sbo.Logex.Dallalio.Providers {
     public class PmxDallalioGeneralProvider : SboProvider
@@ -37,10 +38,9 @@ namespace Fensanix.Sbo.Logex.Dallalio.Providers {
         }
 
         public string Config_BatchAttributeMappingCode() {
-            const string COLUMN_IDENTIFIER = "REVISION_NUMBER";
-            // Reads the REVISION_NUMBER column of parameter SHM-BAMC from the cached parameters.
+            // Reads parameter SHM-BAMC from the cached parameters; REVISION_NUMBER when it is absent.
             // It is the same code that DallalioController.IDs exposes as an extension parameter.
-            return PmxParameterValueProvider.GetParameterValue<string>(GetParametersDallalioController(), "SHM-BAMC", COLUMN_IDENTIFIER);
+            return PmxParameterValueProvider.GetParameterValue<string>(GetParametersDallalioController(), PmxDallalioExtensionParameterCodes.BATCHATTRIBUTEMAPPINGCODE, PmxDallalioExtensionParameterCodes.BATCHATTRIBUTEMAPPINGCODE_DEFVAL);
         }
     }
 }
