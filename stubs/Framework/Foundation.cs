@@ -27,7 +27,6 @@ namespace Fensanix.Foundation.Data
         public static double ConvertToDouble(string value, NumberFormatInfo format) => double.Parse(value, format);
         public static double ConvertToDouble(object value) => Convert.ToDouble(value, CultureInfo.InvariantCulture);
         public static double? ConvertToDoubleNullable(object value) => value == null || value is DBNull ? null : ConvertToDouble(value);
-        public static int? ConvertToInt32Nullable(int? value) => value;
     }
 }
 

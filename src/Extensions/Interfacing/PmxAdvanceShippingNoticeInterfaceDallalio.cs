@@ -71,10 +71,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
         /// </summary>
         public string[] GetFiles(string inputPath)
         {
-            List<string> allfiles = new List<string>();
-
-            allfiles.AddRange(Directory.GetFiles(inputPath, "*.xml"));
-            return allfiles.ToArray();
+            return Directory.GetFiles(inputPath, "*.xml");
         }
 
         /// <summary>
@@ -253,7 +250,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
 
             string query = null;
             
-            Dictionary<string, int> dictNumentry = new Dictionary<string, int>();
+            Dictionary<string, int> dictNumentry;
 
             // Rows name their order by DocNum, while order lines and notices are keyed by
             // DocEntry, so this translation must come first.
@@ -344,8 +341,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                 int groupingId = asnProv.GetNextGroupById();
 
                 // cache all itemInfos in one query and later get the properties from the dictionary in the each row instead of running a separate query
-                Dictionary<string, PmxItemInfo> dictItemInfos = new Dictionary<string, PmxItemInfo>();
-                dictItemInfos = itemProv.GetCachedItemInfoInDictionary(asnInfos.Select(a => a.ItemCode).Distinct().ToList());
+                Dictionary<string, PmxItemInfo> dictItemInfos = itemProv.GetCachedItemInfoInDictionary(asnInfos.Select(a => a.ItemCode).Distinct().ToList());
 
                 #region Fill BO fields
                 foreach (PmxAdvanceShippingNoticeInfoDallalio asnInfo in asnInfos)
@@ -423,7 +419,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                         {
                             if (resultSet.RecordCount > 0)
                             {
-                                luidKeyMaster = Convertor.ConvertToInt32Nullable(resultSet.GetTypedValue<int?>("InternalKey"));
+                                luidKeyMaster = resultSet.GetTypedValue<int?>("InternalKey");
                             }
                         }
                         if (luidKeyMaster == null)
@@ -456,7 +452,7 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                         {
                             if (resultSet.RecordCount > 0)
                             {
-                                luidKey = Convertor.ConvertToInt32Nullable(resultSet.GetTypedValue<int?>("InternalKey"));
+                                luidKey = resultSet.GetTypedValue<int?>("InternalKey");
                             }
                         }
 
