@@ -132,13 +132,13 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                 NumberFormatInfo doubleDecimalLimiter = new NumberFormatInfo();
                 doubleDecimalLimiter.NumberDecimalSeparator = ".";
 
-                // 10 Iterate nodes from xml.
+                // Iterate nodes from xml.
                 List<PmxAdvanceShippingNoticeInfoDallalio> asnInfos = new List<PmxAdvanceShippingNoticeInfoDallalio>();
                 foreach (XmlNode node in nodeList)
                 {
                     PmxAdvanceShippingNoticeInfoDallalio asnInfo = new PmxAdvanceShippingNoticeInfoDallalio();
 
-                    // 10.10 Get DocNumFieldName field 
+                    // Get DocNumFieldName field 
                     if (node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.DocNumFieldName] != null)
                     {
                         // A row without DocNumber keeps DocNum 0, which will then fail the
@@ -146,50 +146,50 @@ namespace Fensanix.Sbo.Logex.Dallalio.Extensions.Interfacing
                         asnInfo.DocNum = Convertor.ConvertToInt32(node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.DocNumFieldName].InnerText);
                     }
                     
-                    // 10.12 Get Baseline 
+                    // Get Baseline 
                     if (node["BaseLine"] != null)
                     {
                         asnInfo.BaseLine = Convertor.ConvertToInt32(node["BaseLine"].InnerText);
                     }
 
-                    // 10.13 Get ItemCode
+                    // Get ItemCode
                     if (node["ItemCode"] != null)
                     {
                         asnInfo.ItemCode = node["ItemCode"].InnerText;
                     }
 
-                    // 10.14 Get Quantity
+                    // Get Quantity
                     if (node["Quantity"] != null)
                     {
                         asnInfo.Quantity = Convertor.ConvertToDouble(node["Quantity"].InnerText, doubleDecimalLimiter);
                     }
          
-                    // 10.16 Get BatchNumber 
+                    // Get BatchNumber 
                     if (node["BatchNumber"] != null)
                     {
                         asnInfo.BatchNumber = node["BatchNumber"].InnerText;
                     }
 
-                    // 10.17 Get SupplierPalletNumberFieldName field
+                    // Get SupplierPalletNumberFieldName field
                     if (node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.SupplierPalletNumberFieldName] != null)
                     {
                         asnInfo.SupplierPalletNumber = node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.SupplierPalletNumberFieldName].InnerText;
                     }
                 
-                    // 10.19 Get ChildSSCCNumberFieldName field
+                    // Get ChildSSCCNumberFieldName field
                     if (node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.ChildSSCCNumberFieldName] != null)
                     {
                         asnInfo.ChildSSCCNumber = node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.ChildSSCCNumberFieldName].InnerText;
                     }
 
 
-                    // 10.23 Get RevisionNumberFieldName
+                    // Get RevisionNumberFieldName
                     if (node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.RevisionNumberFieldName] != null)
                     {
                         asnInfo.RevisionNumber = node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.RevisionNumberFieldName].InnerText;
                     }
 
-                    // 10.24 Get ContainerNumberFieldName
+                    // Get ContainerNumberFieldName
                     if (node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.ContainerNumberFieldName] != null)
                     {
                         asnInfo.ContainerNumber = node[PmxAdvanceShippingNoticeInterfaceDallalio.Defs.ContainerNumberFieldName].InnerText;
